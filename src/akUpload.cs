@@ -8,6 +8,10 @@ using ak;
 
 namespace ak
 {
+	public delegate void eventHandlerMyListBox(int a, int b, string str1, string str2);
+	public delegate void eventHandlerMyProgress(int accumulated, float total, string str1, string str2, double seconds);
+	public delegate void eventHandlerMyCompleted(bool stopped);
+
 	/// <summary>
 	/// Sends a file by HTTP POST or downloads one by FTP, reporting through events that must have
 	/// subscribers, because they are raised without null checks.

@@ -5,6 +5,11 @@ using ak;
 
 namespace ak
 {
+	public delegate void eventHandlerConnected(akSocket sender);
+	public delegate void eventHandlerDisconnected(akSocket sender);
+	public delegate void eventHandlerLineReceived(akSocket sender, string line);
+	public delegate void eventHandlerLineReceivedBytes(akSocket sender, byte[] bytes, int length);
+
 	/// <summary>
 	/// Wraps an accepted TcpClient and starts reading immediately in the constructor.
 	/// </summary>

@@ -5,6 +5,8 @@ using ak;
 
 namespace ak
 {
+	public enum akXmlCmd { Open, OpenText, Save, Search, Search2 }
+
 	/// <summary>
 	/// Wraps one XmlDocument, and the node list from the last Search2 feeds myXmlList.
 	/// </summary>
