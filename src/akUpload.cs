@@ -149,19 +149,20 @@ namespace ak
 					int fs1 = 0;
 					StringBuilder bstr1 = new StringBuilder();
 					UTF8Encoding encoding = new UTF8Encoding(true);
+					Decoder decoder1 = encoding.GetDecoder();
+					char[] chars1 = new char[encoding.GetMaxCharCount(readbuff1.Length)];
 
 					while ( (rsize1=fstream1.Read(readbuff1, 0, readbuff1.Length ) ) > 0 ) {
 						fs1 = fs1 + rsize1;
-						// Each 20 KB chunk is decoded on its own, so a multi-byte UTF-8 character
-						// split across a chunk boundary is garbled. With the BOM-enabled encoding,
+						// One decoder is kept across the 20 KB chunks, so a multi-byte UTF-8 character
+						// split across a chunk boundary decodes as one. With the BOM-enabled encoding,
 						// a leading BOM may also stay in the text.
-						bstr1.Append (encoding.GetString(readbuff1, 0, rsize1));
+						bstr1.Append (chars1, 0, decoder1.GetChars(readbuff1, 0, rsize1, chars1, 0));
 						myListBox(0,0, "rlen=" + rsize1 + " // " + fs1 + " /// datalen=" + bstr1.Length, "myDLHttp");
 					}
-					// The file text is re-encoded as UTF-8, Base64-encoded and appended as a form
-					// field. Base64 output can contain '+', '/' and '=', which are not URL-escaped
-					// here.
-					m_data += "&data=" + Convert.ToBase64String(m_utils.myStrEnc2(bstr1.ToString(), 65001));
+					// The file text is re-encoded as UTF-8, Base64-encoded, URL-escaped and appended
+					// as a form field.
+					m_data += "&data=" + Uri.EscapeDataString(Convert.ToBase64String(m_utils.myStrEnc2(bstr1.ToString(), 65001)));
 					fstream1.Close();
 					System.IO.Stream reqStream1 = myWebRequest.GetRequestStream();
 					System.IO.BinaryWriter writer1 = new System.IO.BinaryWriter(reqStream1);
