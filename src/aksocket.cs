@@ -59,8 +59,8 @@ namespace ak
 		
 
 		/// <summary>
-		/// Received bytes are only logged and are never passed to the LineReceived events. When a
-		/// read returns zero, reading stops without raising Disconnected.
+		/// Received bytes are passed to LineReceivedBytes and, decoded as UTF-8, to LineReceived.
+		/// When a read returns zero, reading stops and Disconnected is raised.
 		/// </summary>
 		private void myReadComplete(IAsyncResult ar)
 		{
@@ -76,8 +76,11 @@ namespace ak
 
 				if (0 >= bytesRead) {
 					m_utils.myDebug(0,0, "[" + m_guid + "] myOnRead9-0 Disconnected =(" + bytesRead + ")", "-T-C-");
+					Disconnected(this);
 				} else {
 					m_utils.myDebug(0,0, "[" + m_guid + "] myOnRead9-0 =(" + bytesRead + ") bytes", "-T-C-");
+					LineReceivedBytes(this, m_bytesRead, bytesRead);
+					LineReceived(this, m_utils.myStrDec2(m_bytesRead, 0, bytesRead, 65001));
 					lock(m_stream){
 						this.m_stream.BeginRead(m_bytesRead, 0, m_bytesRead.Length, m_ascRead, m_stream);
 					}
@@ -85,7 +88,7 @@ namespace ak
 				}
 			}catch(Exception)
 			{
-				// Disconnected is raised only when EndRead or BeginRead throws, and it needs a
+				// Disconnected is also raised when EndRead or BeginRead throws, and it needs a
 				// subscriber, because a missing handler throws here.
 				Disconnected(this);
 			}
