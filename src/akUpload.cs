@@ -121,6 +121,7 @@ namespace ak
 				m_utils.myException(0,0,e.Message, "myDLCallBack");
 
 			} finally {
+				if (myWriter != null) myWriter.Close ();
 				if (myReader != null) myReader.Close ();
 				if (myResponseStream != null) myResponseStream.Close ();
 			}
@@ -195,9 +196,11 @@ namespace ak
 				myWebRequest1.Method = "GET";
 				FtpWebRequest myWebRequest2 = myWebRequest1 as FtpWebRequest;
 				myWebRequest2.Passive = false;
+				System.Net.WebResponse myWebResponse2 = null;
+				BinaryWriter myWriter = null;
 
 				try {
-					System.Net.WebResponse myWebResponse2 = myWebRequest1.GetResponse();
+					myWebResponse2 = myWebRequest1.GetResponse();
 					{
 						System.Net.Sockets.Socket s = ((FtpWebResponse)myWebResponse2).GetResponseSocket();
 
@@ -210,8 +213,6 @@ namespace ak
 						int    p3 = fsize1.IndexOf(" bytes)");
 						this.myListBox(0,0, "fn=" + fname1 + "  //p1=" + p1 + "  //p2=" + p2 + "  //p3=" + p3 + "  //sss=" + fsize1.Substring(p2, p3-p2) , "");
 						float totalsize1  = System.Convert.ToInt32(fsize1.Substring(p2, p3-p2), 10);
-
-						BinaryWriter myWriter = null;
 
 						FileStream myDestFStream = new FileStream (fname1, System.IO.FileMode.Create);
 						myWriter = new BinaryWriter (myDestFStream);
@@ -258,6 +259,9 @@ namespace ak
 
 				} catch (Exception e1) {
 					MessageBox.Show(e1.Message, "myDLFtp-1");
+				} finally {
+					if (myWriter != null) myWriter.Close ();
+					if (myWebResponse2 != null) myWebResponse2.Close ();
 				}
 
 			} catch (Exception e) {

@@ -58,13 +58,12 @@ namespace ak
 				System.Text.Encoding enc = System.Text.Encoding.GetEncoding(codepage);
 				System.Text.Encoding uni = System.Text.Encoding.GetEncoding(65001);
 
-				// Treats the input range as UTF-8 (code page 65001) and re-encodes it into the
-				// target code page before decoding, so the target encoding is the one that
-				// produces the characters.
-				byte[] utf8Bytes = System.Text.Encoding.Convert(uni, enc, bytes1, index, bytes);
+				// Converts the input range from the given code page to UTF-8 (code page 65001)
+				// and decodes that.
+				byte[] utf8Bytes = System.Text.Encoding.Convert(enc, uni, bytes1, index, bytes);
 			
-				char[] chars2 = new char[enc.GetCharCount(utf8Bytes, 0, utf8Bytes.Length)];
-				enc.GetChars(utf8Bytes, 0, utf8Bytes.Length, chars2, 0);
+				char[] chars2 = new char[uni.GetCharCount(utf8Bytes, 0, utf8Bytes.Length)];
+				uni.GetChars(utf8Bytes, 0, utf8Bytes.Length, chars2, 0);
 			
 				string s2 = new string(chars2);
 				return s2;

@@ -60,7 +60,7 @@ namespace ak
 
 		/// <summary>
 		/// Received bytes are passed to LineReceivedBytes and, decoded as UTF-8, to LineReceived.
-		/// When a read returns zero, reading stops and Disconnected is raised.
+		/// When a read returns zero, reading stops, the client is closed and Disconnected is raised.
 		/// </summary>
 		private void myReadComplete(IAsyncResult ar)
 		{
@@ -76,6 +76,7 @@ namespace ak
 
 				if (0 >= bytesRead) {
 					m_utils.myDebug(0,0, "[" + m_guid + "] myOnRead9-0 Disconnected =(" + bytesRead + ")", "-T-C-");
+					Close();
 					Disconnected(this);
 				} else {
 					m_utils.myDebug(0,0, "[" + m_guid + "] myOnRead9-0 =(" + bytesRead + ") bytes", "-T-C-");

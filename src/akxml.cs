@@ -64,7 +64,9 @@ namespace ak
 						break;
 					case akXmlCmd.Search2:
 						// Search2 evaluates the XPath relative to the root element, and it throws
-						// into the handler below if no document is loaded.
+						// into the handler below if no document is loaded; a failed search leaves the
+						// list empty.
+						m_xlist1 = null;
 						m_xlist1 = (XmlNodeList)m_xdoc1.DocumentElement.SelectNodes(str1);
 
 						break;

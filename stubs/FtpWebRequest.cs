@@ -3,7 +3,8 @@
 // work over sockets, with only the members that myDLFtp calls: log in with the URL's user and
 // password or anonymously, TYPE I, an active data connection (PORT, as Passive = false asks;
 // passive mode is not written), RETR of the URL's path, and it hands back the data socket and
-// the RETR reply. A 4xx or 5xx reply throws a WebException with the server's text.
+// the RETR reply; closing the response closes both connections. A 4xx or 5xx reply throws a
+// WebException with the server's text.
 using System;
 using System.IO;
 using System.Net;
@@ -63,7 +64,7 @@ namespace ak
 			string status1 = myCommand("RETR " + Uri.UnescapeDataString(m_uri.AbsolutePath.Substring(1)));
 			Socket data1 = listener1.AcceptSocket();
 			listener1.Stop();
-			return new FtpWebResponse(data1, status1);
+			return new FtpWebResponse(data1, status1, control1);
 		}
 		private string myCommand(string command1)
 		{
@@ -92,11 +93,18 @@ namespace ak
 	{
 		private Socket m_socket;
 		private string m_status;
+		private TcpClient m_control;
 
-		public FtpWebResponse(Socket socket1, string status1)
+		public FtpWebResponse(Socket socket1, string status1, TcpClient control1)
 		{
 			m_socket = socket1;
 			m_status = status1;
+			m_control = control1;
+		}
+		public override void Close()
+		{
+			m_socket.Close();
+			m_control.Close();
 		}
 		public Socket GetResponseSocket()
 		{

@@ -15,7 +15,8 @@ namespace ak.Tests
 			TcpListener listener1 = new TcpListener(IPAddress.Loopback, 0);
 			listener1.Start();
 			TcpClient client1 = new TcpClient("127.0.0.1", ((IPEndPoint)listener1.LocalEndpoint).Port);
-			akSocket socket1 = new akSocket(listener1.AcceptTcpClient());
+			TcpClient server1 = listener1.AcceptTcpClient();
+			akSocket socket1 = new akSocket(server1);
 			listener1.Stop();
 			string line1 = null;
 			byte[] bytes1 = null;
@@ -32,6 +33,7 @@ namespace ak.Tests
 			Assert.Equal("hello 日本\n", line1);
 			Assert.Equal(sent1, bytes1);
 			Assert.Same(socket1, sender1);
+			Assert.False(server1.Connected);
 			Assert.Empty(Boxes.myRun(socket1.Close));
 		}
 	}
