@@ -136,7 +136,7 @@ namespace ak
 				myWebRequest.Method = "POST";
 				myWebRequest.Timeout = 30000;
 				//プロクシーの認識
-				WebProxy prox1 = (WebProxy)WebProxy.GetDefaultProxy();
+				WebProxy prox1 = WebProxy.GetDefaultProxy();
 				myWebRequest.Proxy = prox1;
 				myWebRequest.ContentType = "application/x-www-form-urlencoded";
 

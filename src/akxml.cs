@@ -67,7 +67,7 @@ namespace ak
 						// into the handler below if no document is loaded; a failed search leaves the
 						// list empty.
 						m_xlist1 = null;
-						m_xlist1 = (XmlNodeList)m_xdoc1.DocumentElement.SelectNodes(str1);
+						m_xlist1 = m_xdoc1.DocumentElement.SelectNodes(str1);
 
 						break;
 
