@@ -87,7 +87,6 @@ namespace ak
 				float totalBytes1 = myWebResponse1.ContentLength;
 				string myStr1 = "";
 				string myStr2 = "";
-				int i1 = 0;
 				do {
 					bytes1 = myReader.Read (bArry1, 0, 10240);
 					accuBytes1 = accuBytes1 + bytes1;
@@ -107,13 +106,10 @@ namespace ak
 				myReader.Close ();
 				myDestFStream.Close();
 
-				MessageBoxIcon mbox1 ;
 				if (m_stop) {
 					myStr1 = m_url+" Stop Download !!!!!!";
-					mbox1 = MessageBoxIcon.Exclamation;
 				} else {
 					myStr1 = m_url+" Download Completed.";
-					mbox1 = MessageBoxIcon.Information;
 				}
 				myCompleted(m_stop);
 				this.myListBox(0,0, myStr1, "dlspeed");
@@ -178,7 +174,7 @@ namespace ak
 				AsyncCallback myCallback1 = new AsyncCallback(this.myDLCallBack);
 				// The response is handled asynchronously, so this method returns before the
 				// download finishes.
-				IAsyncResult asyncRes1 = myWebRequest.BeginGetResponse(myCallback1, myWebRequest);
+				myWebRequest.BeginGetResponse(myCallback1, myWebRequest);
 				m_utils.myDebug(0, 0, "===========================Finished>>>>>" , "myDLHttp");
 
 			} catch (System.Exception e) {
@@ -222,7 +218,6 @@ namespace ak
 						int accuBytes1 = 0;
 						string myStr1 = "";
 						string myStr2 = "";
-						int i1 = 0;
 						do {
 							bytes1 = 0;
 							bArry1[bytes1] = 0;

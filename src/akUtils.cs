@@ -40,16 +40,11 @@ namespace ak
 		{
 			try {
 				System.Text.Encoding enc = System.Text.Encoding.GetEncoding(codepage);
-				char[] myChar = str1.ToCharArray();
-				int myCharLen = enc.GetByteCount(myChar, 0, myChar.Length);
-				byte[] encbytes = new byte[myCharLen];
-				encbytes = enc.GetBytes(str1);
-				return encbytes;
+				return enc.GetBytes(str1);
 
 			} catch (Exception ex) {
 				myException(0, 0, ex.Message, "myStrEnc2");
-				byte[] oibytes = new byte[0];
-				return oibytes;
+				return new byte[0];
 			}
 		}
 		public string myStrDec2(byte[] bytes1, int index, int bytes, int codepage)
@@ -65,8 +60,7 @@ namespace ak
 				char[] chars2 = new char[uni.GetCharCount(utf8Bytes, 0, utf8Bytes.Length)];
 				uni.GetChars(utf8Bytes, 0, utf8Bytes.Length, chars2, 0);
 			
-				string s2 = new string(chars2);
-				return s2;
+				return new string(chars2);
 
 			} catch (Exception ex) {
 				myException(0, 0, ex.Message, "myStrDec2");

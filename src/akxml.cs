@@ -60,7 +60,7 @@ namespace ak
 						}
 						break;
 					case akXmlCmd.Search:
-						XmlNode node1 = m_xdoc1.SelectSingleNode(str1);
+						m_xdoc1.SelectSingleNode(str1);
 						break;
 					case akXmlCmd.Search2:
 						// Search2 evaluates the XPath relative to the root element, and it throws
